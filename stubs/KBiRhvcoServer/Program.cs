@@ -14,7 +14,7 @@ namespace KBiRhvcoServer
   using KBiRhvcoBD.ServiceReference;
   using Mono.Data.Sqlite;
   
-  [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
+  [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
   public class Service : IKBiRhvcoWCF
   {
     private static readonly string[] SystemTables = { "usuarios", "programas", "salidas", "rmt" };
