@@ -553,6 +553,7 @@ namespace KBiRhvcoBD
       g_valueB = valueB;
       // A new channel replaces the old one. The previous channel is not closed or aborted here.
       this.com = new ServiceWrapper<ServiceReference.IKBiRhvcoWCF>(valueA, valueB).Channel;
+      ((ICommunicationObject)this.com).Faulted += this.OnChannelFaulted;
     }
     
     private void OnChannelFaulted(object sender, EventArgs e)
