@@ -66,13 +66,9 @@ namespace KBiRhvcoBD
       }
       catch (TimeoutException ex)
       {
-        this.InicializaServer();
-        result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-        if (result == null)
-        {
-          return System.DBNull.Value;
-        }
-        return ((object)(result));
+        // A timeout is not retried, because the service may already have applied the delta. It is
+        // reported with the inactivity message.
+        throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
       }
       catch(Exception ex)
       {
@@ -518,11 +514,8 @@ namespace KBiRhvcoBD
       }
       catch (TimeoutException ex)
       {
-        this.InicializaServer();
-        arrIn =((object[])(pDataIN));
-        intOut =this.com.EjecutarSQL(arrIn, out arrOut, out pStError);
-        pDataOUT = arrOut;
-        return intOut;
+        // Not retried, because the service may already have run the statement.
+        throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
       }
       catch(Exception ex)
       {

@@ -7,7 +7,11 @@ namespace KBiRhvcoBD.Tests
   using System.Linq;
   using System.Net;
   using System.Net.Sockets;
+  using System.Reflection;
   using System.Runtime.InteropServices;
+  using System.ServiceModel;
+  using System.Threading;
+  using System.Threading.Tasks;
   using Xunit;
   
   /// <summary>The stand-in server from stubs/, as its own process on a free local port.</summary>
@@ -50,16 +54,16 @@ namespace KBiRhvcoBD.Tests
       this.server = server;
     }
     
-    private KBiRhvco Connect()
+    private KBiRhvco Connect(ServerProcess server = null)
     {
       KBiRhvco client = new KBiRhvco();
-      client.Set_Appserver("localhost", this.server.Port);
+      client.Set_Appserver("localhost", (server ?? this.server).Port);
       return client;
     }
     
-    private KBiRhvco Login()
+    private KBiRhvco Login(ServerProcess server = null)
     {
-      KBiRhvco client = this.Connect();
+      KBiRhvco client = this.Connect(server);
       object dataOut;
       string error;
       Assert.Equal(0, client.ProgramLogin(new object[] { "admin", "secreto" }, out dataOut, out error));
@@ -77,6 +81,18 @@ namespace KBiRhvcoBD.Tests
     {
       object owner = null;
       return Table(client.AS_GetRecords(provider, count, out recsOut, 0, null, ref param, ref owner));
+    }
+    
+    /// <summary>A delta packet with one row for the provider productos.</summary>
+    private static byte[] Delta(string codigo, string descripcion)
+    {
+      DataTable delta = new DataTable("productos");
+      delta.Columns.Add("codigo");
+      delta.Columns.Add("descripcion");
+      delta.Rows.Add(codigo, descripcion);
+      MemoryStream packet = new MemoryStream();
+      delta.WriteXml(packet, XmlWriteMode.WriteSchema);
+      return packet.ToArray();
     }
     
     private static object[] Sql(KBiRhvco client, params object[] sql)
@@ -125,15 +141,9 @@ namespace KBiRhvcoBD.Tests
     {
       using (KBiRhvco client = this.Login())
       {
-        DataTable delta = new DataTable("productos");
-        delta.Columns.Add("codigo");
-        delta.Columns.Add("descripcion");
-        delta.Rows.Add("P9", "Borrador");
-        MemoryStream packet = new MemoryStream();
-        delta.WriteXml(packet, XmlWriteMode.WriteSchema);
         int errorCount;
         object owner = null;
-        Assert.Equal(DBNull.Value, client.AS_ApplyUpdates("productos", packet.ToArray(), 0, out errorCount, ref owner));
+        Assert.Equal(DBNull.Value, client.AS_ApplyUpdates("productos", Delta("P9", "Borrador"), 0, out errorCount, ref owner));
         int recsOut;
         object param = DBNull.Value;
         Assert.Contains("Borrador", GetRecords(client, "productos", -1, out recsOut, ref param).Rows.Cast<DataRow>().Select(r => r["descripcion"]));
@@ -207,6 +217,38 @@ namespace KBiRhvcoBD.Tests
         int recsOut;
         object param = DBNull.Value;
         Assert.Equal(3, GetRecords(client, "clientes", -1, out recsOut, ref param).Rows.Count);
+      }
+    }
+    
+    [Fact]
+    public void WritesThatTimeOut_AreReported_AndNotSentAgain()
+    {
+      // A server of its own, as its host may leave later connections unanswered once a client has
+      // dropped a session that timed out.
+      using (ServerProcess own = new ServerProcess())
+      using (KBiRhvco busy = this.Login(own))
+      using (KBiRhvco sql = this.Login(own))
+      using (KBiRhvco updates = this.Login(own))
+      {
+        // The busy session holds the server's database for a few seconds, so the writes of the
+        // other two wait there past their one-second timeout.
+        Task slow = Task.Run(() => Sql(busy, "WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i + 1 FROM n WHERE i < 30000000) SELECT count(*) FROM n"));
+        Thread.Sleep(300);
+        foreach (KBiRhvco client in new[] { sql, updates })
+        {
+          object channel = typeof(KBiRhvco).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
+          ((IContextChannel)channel).OperationTimeout = TimeSpan.FromSeconds(1);
+        }
+        object rows;
+        string error;
+        Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "INSERT INTO rmt VALUES ('admin', 'una vez')" }, out rows, out error));
+        int errorCount;
+        object owner = null;
+        Assert.Throws<COMException>(() => updates.AS_ApplyUpdates("productos", Delta("P3", "Regla"), 0, out errorCount, ref owner));
+        slow.Wait();
+        // The late statement runs once the database is free.
+        Thread.Sleep(1000);
+        Assert.Single(Sql(busy, "SELECT * FROM rmt WHERE dato = 'una vez'"));
       }
     }
     
