@@ -544,7 +544,11 @@ namespace KBiRhvcoBD
     {
       g_valueA = valueA;
       g_valueB = valueB;
-      // A new channel replaces the old one. The previous channel is not closed or aborted here.
+      // A new channel replaces the old one. The previous channel is aborted first, as it may be faulted.
+      if (this.com != null)
+      {
+        ((ICommunicationObject)this.com).Abort();
+      }
       this.com = new ServiceWrapper<ServiceReference.IKBiRhvcoWCF>(valueA, valueB).Channel;
       ((ICommunicationObject)this.com).Faulted += this.OnChannelFaulted;
     }
