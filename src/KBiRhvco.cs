@@ -525,16 +525,16 @@ namespace KBiRhvcoBD
     
     /// <summary>
     /// Rebuilds the channel from the last Set_Appserver arguments, then logs in again with the last
-    /// ProgramLogin payload. A login result of 1 is treated as failure and thrown with the
-    /// service's error text.
+    /// ProgramLogin payload. A login result of 1, or an error text from a lost link, is treated as
+    /// failure and thrown with that text.
     /// </summary>
     private void InicializaServer()
     {
       this.Set_Appserver(this.g_valueA, this.g_valueB);
-      // InicializaServer calls ProgramLogin, which returns 0 itself on CommunicationException or
-      // TimeoutException. So a second failed link during re-login does not throw here, and the
-      // retry in the caller then runs against the new channel.
-      if ((this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1))
+      // ProgramLogin returns 0 itself on CommunicationException or TimeoutException, with the
+      // message in the error text. So a non-empty error text is thrown too, and the caller does not
+      // retry on a session that is not logged in.
+      if ((this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1) || !string.IsNullOrEmpty(this.g_Txterror))
       {
         throw new System.Runtime.InteropServices.COMException(g_Txterror);
       }
