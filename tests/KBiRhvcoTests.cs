@@ -54,16 +54,16 @@ namespace KBiRhvcoBD.Tests
       this.server = server;
     }
     
-    private KBiRhvco Connect(ServerProcess server = null)
+    private KBiRhvco Connect()
     {
       KBiRhvco client = new KBiRhvco();
-      client.Set_Appserver("localhost", (server ?? this.server).Port);
+      client.Set_Appserver("localhost", this.server.Port);
       return client;
     }
     
-    private KBiRhvco Login(ServerProcess server = null)
+    private KBiRhvco Login()
     {
-      KBiRhvco client = this.Connect(server);
+      KBiRhvco client = this.Connect();
       object dataOut;
       string error;
       Assert.Equal(0, client.ProgramLogin(new object[] { "admin", "secreto" }, out dataOut, out error));
@@ -217,30 +217,19 @@ namespace KBiRhvcoBD.Tests
         int recsOut;
         object param = DBNull.Value;
         Assert.Equal(3, GetRecords(client, "clientes", -1, out recsOut, ref param).Rows.Count);
-      }
-    }
-    
-    [Fact]
-    public void WritesThatTimeOut_AreReported_AndNotSentAgain()
-    {
-      // A server of its own, as its host may leave later connections unanswered once a client has
-      // dropped a session that timed out.
-      using (ServerProcess own = new ServerProcess())
-      using (KBiRhvco busy = this.Login(own))
-      using (KBiRhvco sql = this.Login(own))
-      using (KBiRhvco updates = this.Login(own))
-      {
-        // The busy session holds the server's database for a few seconds, so the writes of the
-        // other two wait there past their one-second timeout.
-        Task slow = Task.Run(() => Sql(busy, "WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i + 1 FROM n WHERE i < 30000000) SELECT count(*) FROM n"));
+        // Writes that time out are reported, not sent again. The client holds the database for a few
+        // seconds, so the two writes wait there past their one-second timeout. Sessions that time out
+        // leave the stand-in's host unable to take new connections, so it is started again after.
+        KBiRhvco sql = this.Login();
+        KBiRhvco updates = this.Login();
+        Task slow = Task.Run(() => Sql(client, "WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i + 1 FROM n WHERE i < 30000000) SELECT count(*) FROM n"));
         Thread.Sleep(300);
-        foreach (KBiRhvco client in new[] { sql, updates })
+        foreach (KBiRhvco timed in new[] { sql, updates })
         {
-          object channel = typeof(KBiRhvco).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
+          object channel = typeof(KBiRhvco).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(timed);
           ((IContextChannel)channel).OperationTimeout = TimeSpan.FromSeconds(1);
         }
         object rows;
-        string error;
         Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "INSERT INTO rmt VALUES ('admin', 'una vez')" }, out rows, out error));
         int errorCount;
         object owner = null;
@@ -248,7 +237,9 @@ namespace KBiRhvcoBD.Tests
         slow.Wait();
         // The late statement runs once the database is free.
         Thread.Sleep(1000);
-        Assert.Single(Sql(busy, "SELECT * FROM rmt WHERE dato = 'una vez'"));
+        Assert.Single(Sql(client, "SELECT * FROM rmt WHERE dato = 'una vez'"));
+        this.server.Dispose();
+        this.server.Start();
       }
     }
     
