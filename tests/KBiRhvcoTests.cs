@@ -208,6 +208,8 @@ namespace KBiRhvcoBD.Tests
       using (KBiRhvco client = this.Login())
       using (KBiRhvco other = this.Connect())
       {
+        // The server takes the new connection first, so that what is lost is a link.
+        Thread.Sleep(500);
         this.server.Dispose();
         object dataOut;
         string error;
