@@ -45,7 +45,7 @@ namespace KBiRhvcoBD
           // A null result is returned as DBNull so the COM caller receives a null variant.
           return System.DBNull.Value;
         }
-        return ((object)(result));
+        return result;
       }
       catch (System.ServiceModel.FaultException ex)
       {
@@ -62,7 +62,7 @@ namespace KBiRhvcoBD
         {
           return System.DBNull.Value;
         }
-        return ((object)(result));
+        return result;
       }
       catch (TimeoutException ex)
       {
@@ -107,7 +107,7 @@ namespace KBiRhvcoBD
         // Params always comes back to the caller as "", so values the service writes into
         // arr_params are not returned.
         Params = "";
-        return ((object)(result));
+        return result;
       }
       catch (System.ServiceModel.FaultException ex)
       {
@@ -118,14 +118,14 @@ namespace KBiRhvcoBD
         this.InicializaServer();
         result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arr_params, ref OwnerData);
         Params = "";
-        return ((object)(result));
+        return result;
       }
       catch (TimeoutException ex)
       {
         this.InicializaServer();
         result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arr_params, ref OwnerData);
         Params = "";
-        return ((object)(result));
+        return result;
       }
       catch(Exception ex)
       {
@@ -149,8 +149,7 @@ namespace KBiRhvcoBD
       }
       try
       {
-        object result = this.com.AS_DataRequest(ProviderName, arg_Data);
-        return ((object)(result));
+        return this.com.AS_DataRequest(ProviderName, arg_Data);
       }
       catch (System.ServiceModel.FaultException ex)
       {
@@ -159,8 +158,7 @@ namespace KBiRhvcoBD
       catch (CommunicationException ex)
       {
         this.InicializaServer();
-        object result = this.com.AS_DataRequest(ProviderName, arg_Data);
-        return ((object)(result));
+        return this.com.AS_DataRequest(ProviderName, arg_Data);
       }
       catch (TimeoutException ex)
       {
@@ -178,8 +176,7 @@ namespace KBiRhvcoBD
     {
       try
       {
-        object result = this.com.AS_GetProviderNames();
-        return ((object)(result));
+        return this.com.AS_GetProviderNames();
       }
       catch (System.ServiceModel.FaultException ex)
       {
@@ -188,8 +185,7 @@ namespace KBiRhvcoBD
       catch (CommunicationException ex)
       {
         this.InicializaServer();
-        object result = this.com.AS_GetProviderNames();
-        return ((object)(result));
+        return this.com.AS_GetProviderNames();
       }
       catch (TimeoutException ex)
       {
@@ -205,8 +201,7 @@ namespace KBiRhvcoBD
     {
       try
       {
-        object result = this.com.AS_GetParams(ProviderName, ref OwnerData);
-        return ((object)(result));
+        return this.com.AS_GetParams(ProviderName, ref OwnerData);
       }
       catch (System.ServiceModel.FaultException ex)
       {
@@ -215,8 +210,7 @@ namespace KBiRhvcoBD
       catch (CommunicationException ex)
       {
         this.InicializaServer();
-        object result = this.com.AS_GetParams(ProviderName, ref OwnerData);
-        return ((object)(result));
+        return this.com.AS_GetParams(ProviderName, ref OwnerData);
       }
       catch (TimeoutException ex)
       {
@@ -232,8 +226,7 @@ namespace KBiRhvcoBD
     {
       try
       {
-        object result = this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-        return ((object)(result));
+        return this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
       }
       catch (System.ServiceModel.FaultException ex)
       {
@@ -242,8 +235,7 @@ namespace KBiRhvcoBD
       catch (CommunicationException ex)
       {
         this.InicializaServer();
-        object result = this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-        return ((object)(result));
+        return this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
       }
       catch (TimeoutException ex)
       {
@@ -363,8 +355,7 @@ namespace KBiRhvcoBD
     {
       try
       {
-        System.DateTime result = this.com.BuscarFechaServidor();
-        return result;
+        return this.com.BuscarFechaServidor();
       }
       catch (System.ServiceModel.FaultException ex)
       {
@@ -440,8 +431,7 @@ namespace KBiRhvcoBD
       try
       {
         object[] arrIn =((object[])(pDataIN));
-        int intOut =this.com.GenerarRMT(arrIn);
-        return intOut;
+        return this.com.GenerarRMT(arrIn);
       }
       catch (System.ServiceModel.FaultException ex)
       {
