@@ -3,17 +3,17 @@ namespace KactusDiscovery
   using System.ServiceModel;
   
   /// <summary>
-  /// Opens a WCF channel of T to the app server: valueA is the server's host name, valueB its port.
-  /// The service listens at net.tcp://{valueA}:{valueB}/{name of T}, without security.
+  /// Opens a WCF channel of T to the app server on the given host name and port.
+  /// The service listens at net.tcp://{host}:{port}/{name of T}, without security.
   /// </summary>
   public class ServiceWrapper<T>
   {
     private T channel;
     
-    public ServiceWrapper(string valueA, string valueB)
+    public ServiceWrapper(string host, string port)
     {
       NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
-      EndpointAddress address = new EndpointAddress(string.Format("net.tcp://{0}:{1}/{2}", valueA, valueB, typeof(T).Name));
+      EndpointAddress address = new EndpointAddress(string.Format("net.tcp://{0}:{1}/{2}", host, port, typeof(T).Name));
       this.channel = new ChannelFactory<T>(binding, address).CreateChannel();
     }
     
